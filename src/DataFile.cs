@@ -4,7 +4,7 @@ namespace Zensaro.AFV.Lib {
     using System.IO;
     using System.Xml;
     using System.Globalization;
-    using AFVLib;
+    using static AFVLib;
 
 
     /// <summary>
