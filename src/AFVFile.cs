@@ -266,6 +266,7 @@ namespace Zensaro.AFV.Lib
                 string filePath = Path.Combine(AfvFileInfo.DirectoryName, RelativeToAfvFilePath);
 
                 df.HashAttribute = AFVLib.GetDataFileHash(Algo, filePath);
+                df.AlgorithmAttribute = Algo;
                 df.DateTimeHashedAttribute = System.DateTime.Now;
             }
             else

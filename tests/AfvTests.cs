@@ -169,6 +169,11 @@ namespace Zensaro.AFV.Lib.Tests
             AFVLib.SaveAfvFile(afv);
             Assert.True(AFVLib.IsValid(list, a, out ex));
 
+            afv.UpdateFile("a.txt", AFVLib.AFHHashAlgo.SHA512);
+            AFVLib.SaveAfvFile(afv);
+            Assert.True(AFVLib.IsValid(list, a, out ex));
+            Assert.NotNull(AFVLib.LoadAfvFile(list));
+
             Assert.Throws<AfvException>(() => afv.UpdateFile("b.txt", AFVLib.AFHHashAlgo.SHA256));
         }
 
