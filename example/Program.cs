@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using Zensaro.AFV.Lib;
-
 namespace Zensaro.AFV.Lib.Example
 {
     /// <summary>
