@@ -187,10 +187,10 @@ namespace Zensaro.AFV.Lib
                 foreach (XmlElement fileElement in xmlFileNodes)
                 {
                     DataFile df = new DataFile(fileElement, AfvFileInfo.DirectoryName);
-                    if (ValidateDataFilesOnLoad)
+                    if (ValidateDataFilesOnLoad && df.HashAttribute != null)
                     {
                         string hash = AFVLib.GetDataFileHash(df.AlgorithmAttribute.Value, df.NameFI.FullName);
-                        if (df.HashAttribute != null && !df.HashAttribute.Equals(hash))
+                        if (!df.HashAttribute.Equals(hash))
                         {
                             throw AfvValidationException.CreateAndLogException(string.Format(ConstResource.FileValidationFailed, df.NameAttribute));
                         }

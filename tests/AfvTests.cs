@@ -71,7 +71,8 @@ namespace Zensaro.AFV.Lib.Tests
         {
             string list = CreateList();
             string a = AddFile(list, "a.txt");
-            AddFile(list, "b.txt", DelayHash: true);
+            // A delayed entry's file need not exist to load the list.
+            File.Delete(AddFile(list, "b.txt", DelayHash: true));
 
             AfvFile afv = AFVLib.LoadAfvFile(list);
             Assert.Equal(new List<string> { "a.txt", "b.txt" }, afv.GetAllFilePaths(false));
