@@ -325,6 +325,7 @@ namespace Zensaro.AFV.Lib
                 Writer = new XmlTextWriter(AfvFileInfo.FullName, System.Text.Encoding.UTF8);
                 Writer.Formatting = Formatting.Indented;
                 xmlDoc.Save(Writer);
+                Sealed = Seal;
             }
             finally
             {
