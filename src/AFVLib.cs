@@ -48,7 +48,8 @@ namespace Zensaro.AFV.Lib
         {
             exceptions = new Dictionary<string, System.Exception>();
             bool isValid = true;
-            AfvFile AFV_FILE = LoadAfvFile(afvFilename, false);
+            System.Exception loadException;
+            AfvFile AFV_FILE = LoadAfvFile(afvFilename, false, out loadException, false);
             if (AFV_FILE != null)
             {
                 foreach (string dataFilename in AFV_FILE.GetAllFilePaths(true))
@@ -72,6 +73,11 @@ namespace Zensaro.AFV.Lib
                         exceptions[dataFilename] = e;
                     }
                 }
+            }
+            else
+            {
+                isValid = false;
+                exceptions.Add(afvFilename, loadException);
             }
             return isValid;
         }
@@ -173,7 +179,7 @@ namespace Zensaro.AFV.Lib
             catch (System.Exception ex)
             {
                 AffyLogger.Write(ex);
-                throw ex;
+                throw;
             }
             finally
             {
@@ -181,6 +187,7 @@ namespace Zensaro.AFV.Lib
                 {
                     fs.Close();
                 }
+                hashProvider.Dispose();
             }
 
             //Create string out of bytes. 
@@ -282,6 +289,7 @@ namespace Zensaro.AFV.Lib
 
             // Compute the hash
             hashBytes = hashProvider.ComputeHash(hashBytes);
+            hashProvider.Dispose();
 
             //Create string out of bytes. 
             hashText = System.BitConverter.ToString(hashBytes);
