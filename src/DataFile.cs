@@ -22,7 +22,7 @@ namespace Zensaro.AFV.Lib {
         {
             // A new entry is stamped as added now; the hashed time stays empty until a hash is
             // recorded.
-            this._DateTimeAddedAttribute = new DateTime?(DateTime.Now);
+            this._DateTimeAddedAttribute = DateTime.Now;
             this._afvFileFolder = AfvFileFolder;
         }
 
@@ -34,20 +34,19 @@ namespace Zensaro.AFV.Lib {
             this.NameAttribute = XmlUtils.ReadAttribute(existingElement, "name");
             // Enum.Parse and bool.Parse throw on text that does not match exactly, so a
             // hand-edited entry fails here rather than loading with defaults.
-            this.AlgorithmAttribute = new AFVLib.AFHHashAlgo?(
-                (AFHHashAlgo)Enum.Parse(typeof(AFHHashAlgo), XmlUtils.ReadAttribute(existingElement, "algorithm")));
-            this.RequiredAttribute = new bool?(bool.Parse(XmlUtils.ReadAttribute(existingElement, "required")));
-            this.EditableAttribute = new bool?(bool.Parse(XmlUtils.ReadAttribute(existingElement, "editable")));
+            this.AlgorithmAttribute = (AFHHashAlgo)Enum.Parse(typeof(AFHHashAlgo), XmlUtils.ReadAttribute(existingElement, "algorithm"));
+            this.RequiredAttribute = bool.Parse(XmlUtils.ReadAttribute(existingElement, "required"));
+            this.EditableAttribute = bool.Parse(XmlUtils.ReadAttribute(existingElement, "editable"));
             // Dates are read and written with en-US so a list saved on one machine parses on
             // another with a different culture.
             CultureInfo provider = new CultureInfo("en-US");
-            this.DateTimeAddedAttribute = new DateTime?(DateTime.Parse(XmlUtils.ReadAttribute(existingElement, "dateTimeAdded"), provider));
+            this.DateTimeAddedAttribute = DateTime.Parse(XmlUtils.ReadAttribute(existingElement, "dateTimeAdded"), provider);
             string s = XmlUtils.ReadAttribute(existingElement, "dateTimeHashed");
             // An entry that was never hashed is written with an empty dateTimeHashed, which must
             // not reach DateTime.Parse.
             if (!string.IsNullOrWhiteSpace(s))
             {
-                this.DateTimeHashedAttribute = new DateTime?(DateTime.Parse(s, provider));
+                this.DateTimeHashedAttribute = DateTime.Parse(s, provider);
             }
             this.HashAttribute = XmlUtils.ReadAttribute(existingElement, "hash");
         }
@@ -149,8 +148,7 @@ namespace Zensaro.AFV.Lib {
         {
             get
             {
-                 DateTime? val = !this._DateTimeHashedAttribute.HasValue ? new DateTime?() : this._DateTimeHashedAttribute;
-                return val;
+                return this._DateTimeHashedAttribute;
             }
             set
             {
@@ -213,12 +211,12 @@ namespace Zensaro.AFV.Lib {
             element.Attributes.Append(attribute);
         }
 
-        private DateTime? _DateTimeAddedAttribute = new DateTime?();
-        private DateTime? _DateTimeHashedAttribute = new DateTime?();
+        private DateTime? _DateTimeAddedAttribute = null;
+        private DateTime? _DateTimeHashedAttribute = null;
         private string _NameAttribute;
-        private AFHHashAlgo? _AlgorithmAttribute = new AFHHashAlgo?();
-        private bool? _RequiredAttribute = new bool?();
-        private bool? _EditableAttribute = new bool?();
+        private AFHHashAlgo? _AlgorithmAttribute = null;
+        private bool? _RequiredAttribute = null;
+        private bool? _EditableAttribute = null;
         private string _File;
         private string _afvFileFolder;
     }
