@@ -13,7 +13,7 @@ namespace Zensaro.AFV.Lib {
     /// </summary>
     class DataFile
     {
-        public const string ROOT_ELEMENT_NAME = "FileList";
+        public const string FILE_LIST_ELEMENT_NAME = "FileList";
         public const string FILE_ELEMENT_NAME = "File";
         private const string DATE_TIME_FORMAT = "{0:g}";
 
@@ -75,8 +75,8 @@ namespace Zensaro.AFV.Lib {
                 this._NameAttribute = value;
                 // A rooted name makes Path.Combine ignore the folder, so NameFI then points at the
                 // name itself.
-                string silentFWFullPath = System.IO.Path.Combine(this._afvFileFolder, this._NameAttribute);
-                this.NameFI = new FileInfo(silentFWFullPath);
+                string fullPath = System.IO.Path.Combine(this._afvFileFolder, this._NameAttribute);
+                this.NameFI = new FileInfo(fullPath);
             }
         }
 
@@ -164,13 +164,13 @@ namespace Zensaro.AFV.Lib {
         {
             get
             {
-                return this._File;
+                return this._HashAttribute;
             }
             set
             {
                 if ((value != null) && (value.Length > 0))
                 {
-                    this._File = value;
+                    this._HashAttribute = value;
                 }
             }
         }
@@ -178,30 +178,30 @@ namespace Zensaro.AFV.Lib {
         public XmlElement CreateFileElement(XmlDocument xmlDoc)
         {
             CultureInfo provider = new CultureInfo("en-US");
-            XmlElement newChild = xmlDoc.CreateElement(FILE_ELEMENT_NAME);
-            this.AddAttributeToElement(xmlDoc, newChild, "name", this.NameAttribute);
-            this.AddAttributeToElement(xmlDoc, newChild, "algorithm", this.AlgorithmAttribute.ToString());
-            this.AddAttributeToElement(xmlDoc, newChild, "required", this.RequiredAttribute.Value.ToString());
-            this.AddAttributeToElement(xmlDoc, newChild, "editable", this.EditableAttribute.Value.ToString());
+            XmlElement fileElement = xmlDoc.CreateElement(FILE_ELEMENT_NAME);
+            this.AddAttributeToElement(xmlDoc, fileElement, "name", this.NameAttribute);
+            this.AddAttributeToElement(xmlDoc, fileElement, "algorithm", this.AlgorithmAttribute.ToString());
+            this.AddAttributeToElement(xmlDoc, fileElement, "required", this.RequiredAttribute.Value.ToString());
+            this.AddAttributeToElement(xmlDoc, fileElement, "editable", this.EditableAttribute.Value.ToString());
             // The "g" format keeps only hours and minutes, so seconds are lost on a save and load
             // round trip.
-            this.AddAttributeToElement(xmlDoc, newChild, "dateTimeAdded",
+            this.AddAttributeToElement(xmlDoc, fileElement, "dateTimeAdded",
                         string.Format(provider, DATE_TIME_FORMAT, this.DateTimeAddedAttribute));
             // A null hashed time formats as an empty string, which the reading constructor treats
             // as not hashed.
-            this.AddAttributeToElement(xmlDoc, newChild, "dateTimeHashed",
+            this.AddAttributeToElement(xmlDoc, fileElement, "dateTimeHashed",
                         string.Format(provider, DATE_TIME_FORMAT, this.DateTimeHashedAttribute));
             // An empty hash attribute is always written so that ReadAttribute finds it when the
             // entry is loaded again.
             if (this.HashAttribute != null)
             {
-                this.AddAttributeToElement(xmlDoc, newChild, "hash", this.HashAttribute);
+                this.AddAttributeToElement(xmlDoc, fileElement, "hash", this.HashAttribute);
             }
             else
             {
-                this.AddAttributeToElement(xmlDoc, newChild, "hash", string.Empty);
+                this.AddAttributeToElement(xmlDoc, fileElement, "hash", string.Empty);
             }
-            return newChild;
+            return fileElement;
         }
 
         private void AddAttributeToElement(XmlDocument xmlDoc, XmlElement element, string attributeName, string attributeValue)
@@ -217,7 +217,7 @@ namespace Zensaro.AFV.Lib {
         private AFHHashAlgo? _AlgorithmAttribute = null;
         private bool? _RequiredAttribute = null;
         private bool? _EditableAttribute = null;
-        private string _File;
+        private string _HashAttribute;
         private string _afvFileFolder;
     }
 }
