@@ -49,15 +49,15 @@ namespace Zensaro.AFV.Lib
             exceptions = new Dictionary<string, System.Exception>();
             bool isValid = true;
             System.Exception loadException;
-            AfvFile AFV_FILE = LoadAfvFile(afvFilename, false, out loadException, false);
-            if (AFV_FILE != null)
+            AfvFile afv = LoadAfvFile(afvFilename, false, out loadException, false);
+            if (afv != null)
             {
-                foreach (string dataFilename in AFV_FILE.GetAllFilePaths(true))
+                foreach (string dataFilename in afv.GetAllFilePaths(true))
                 {
                     exceptions.Add(dataFilename, null);
                     try
                     {
-                        if (!AFV_FILE.IsValid(dataFilename))
+                        if (!afv.IsValid(dataFilename))
                         {
                             isValid = false;
                         }
@@ -85,9 +85,9 @@ namespace Zensaro.AFV.Lib
         public static bool IsValid(string afvFilename, string dataFilename, out System.Exception Exception)
         {
             Exception = null;
-            bool IsValid = false;
-            AfvFile AFV_FILE = LoadAfvFile(afvFilename, false, out Exception, false);
-            if (AFV_FILE != null)
+            bool isValid = false;
+            AfvFile afv = LoadAfvFile(afvFilename, false, out Exception, false);
+            if (afv != null)
             {
                 try
                 {
@@ -97,8 +97,8 @@ namespace Zensaro.AFV.Lib
                         throw AfvException.CreateAndLogException(string.Format(ConstResource.FileExistsErr, fi.FullName));
                     }
 
-                    string dataFilenameRelative = IoUtils.MakeRelativePath(AFV_FILE.AfvFileInfo.DirectoryName, fi.FullName);
-                    IsValid = AFV_FILE.IsValid(dataFilenameRelative);
+                    string dataFilenameRelative = IoUtils.MakeRelativePath(afv.AfvFileInfo.DirectoryName, fi.FullName);
+                    isValid = afv.IsValid(dataFilenameRelative);
                 }
                 catch (System.Exception e)
                 {
@@ -110,13 +110,13 @@ namespace Zensaro.AFV.Lib
                     Exception = e;
                 }
             }
-            return IsValid;
+            return isValid;
         }
 
         public static bool IsComplete(string afvFilename)
         {
-            AfvFile AFV_FILE = LoadAfvFile(afvFilename);
-            List<string> missingFiles = AFV_FILE.MissingRequiredFiles();
+            AfvFile afv = LoadAfvFile(afvFilename);
+            List<string> missingFiles = afv.MissingRequiredFiles();
 			if (missingFiles.Count == 1) {
 				throw AfvValidationException.CreateAndLogException(string.Format(ConstResource.OnemissingRequiredFiles, missingFiles[0]));
 			} else if (missingFiles.Count > 1) {
@@ -127,8 +127,8 @@ namespace Zensaro.AFV.Lib
 
         public static void Seal(string afvFilename)
         {
-            AfvFile AFV_FILE = LoadAfvFile(afvFilename);
-            SaveAfvFile(AFV_FILE, true);
+            AfvFile afv = LoadAfvFile(afvFilename);
+            SaveAfvFile(afv, true);
         }
         #endregion Public Methods (Static)
 
@@ -214,9 +214,9 @@ namespace Zensaro.AFV.Lib
             {
                 try
                 {
-                    AfvFile AFV_FILE = new AfvFile(AfvFilename);
-                    AFV_FILE.LoadFromXMLFile(ValidateDataFilesOnLoad);
-                    return AFV_FILE;
+                    AfvFile afv = new AfvFile(AfvFilename);
+                    afv.LoadFromXMLFile(ValidateDataFilesOnLoad);
+                    return afv;
                 }
                 catch (System.Exception e)
                 {
