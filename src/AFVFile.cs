@@ -173,8 +173,7 @@ namespace Zensaro.AFV.Lib
                     throw AfvException.CreateAndLogException(string.Format(ConstResource.NodeMissing, FILE_LIST_ELEMENT_NAME));
                 }
 
-                XmlNode xmlFileList = xmlFileListNodes[0];
-                XmlElement element = (XmlElement)xmlFileList;
+                XmlElement element = (XmlElement)xmlFileListNodes[0];
 
                 NameAttribute = XmlUtils.ReadAttribute(element, "name");
                 ContentVersionAttribute = XmlUtils.ReadAttribute(element, "contentVersion");
@@ -200,18 +199,18 @@ namespace Zensaro.AFV.Lib
                 }
 
                 // Hash in the XML file itself
-                string hashTest = GetAfvHash(xmlContents);
+                string savedHash = GetAfvHash(xmlContents);
                 // Algorithm for the AFV File
                 AFVFileAlgorithm = GetHashAlgorithm(xmlContents);
 
                 XmlDocument testDoc = GenerateXMLDoc(false, true);
-                string hash1 = GetAfvHash(testDoc);
-                if (!hash1.Equals(hashTest))
+                string generatedHash = GetAfvHash(testDoc);
+                if (!generatedHash.Equals(savedHash))
                 {
                     testDoc = GenerateXMLDoc(true, true);
-                    hash1 = GetAfvHash(testDoc);
+                    generatedHash = GetAfvHash(testDoc);
 
-                    if (!hash1.Equals(hashTest))
+                    if (!generatedHash.Equals(savedHash))
                     {
                         throw AfvValidationException.CreateAndLogException(ConstResource.AFVValidErr);
                     }
@@ -221,7 +220,7 @@ namespace Zensaro.AFV.Lib
                     }
                 }
 
-                FileListHash = hashTest;
+                FileListHash = savedHash;
             }
         }
         public string FileListHash { get; private set; }
