@@ -39,10 +39,10 @@ namespace Zensaro.AFV.Lib
 
                 //  Setup
                 //--------------
-                DriveInfo folderDriveFI = new DriveInfo(FolderPath);
-                DriveInfo FileDriveFI = new DriveInfo(FilePath);
+                DriveInfo folderDrive = new DriveInfo(FolderPath);
+                DriveInfo fileDrive = new DriveInfo(FilePath);
                 // A relative path cannot cross drives, so differing roots are rejected.
-                if (FileDriveFI.Name != folderDriveFI.Name) throw new System.ApplicationException(
+                if (fileDrive.Name != folderDrive.Name) throw new System.ApplicationException(
                         string.Format(Zensaro.AFV.Lib.ConstResource.FolderNotSameDrive, folderDi.FullName, FileFi.FullName)
                     );
 
@@ -115,16 +115,16 @@ namespace Zensaro.AFV.Lib
                 string returnPath = string.Empty;
                 // One ".." for each folder left on the folder side, e.g. folder C:\Data\A\B and
                 // file C:\Data\C\f.txt leave A and B, giving ..\..\C\f.txt.
-                for (int folderPath = 0; folderPath < folderHieraList.Count; folderPath++)
+                for (int folderIndex = 0; folderIndex < folderHieraList.Count; folderIndex++)
                 {
-                    if (folderPath > 0) returnPath = returnPath + System.IO.Path.DirectorySeparatorChar;
+                    if (folderIndex > 0) returnPath = returnPath + System.IO.Path.DirectorySeparatorChar;
                     returnPath += @".." ;
                 }
 
-                for (int filePath = 0; filePath < fileHieraList.Count; filePath++)
+                for (int fileIndex = 0; fileIndex < fileHieraList.Count; fileIndex++)
                 {
                     if (!string.IsNullOrWhiteSpace(returnPath)) returnPath = returnPath + System.IO.Path.DirectorySeparatorChar;
-                    returnPath += fileHieraList[filePath];
+                    returnPath += fileHieraList[fileIndex];
                 }
 
                 // and finally the file name
