@@ -182,7 +182,7 @@ namespace Zensaro.AFV.Lib
                 RevisionCounterAttribute = Convert.ToInt32(XmlUtils.ReadAttribute(element, "revisionCounter"));
                 EditableAttribute = bool.Parse(XmlUtils.ReadAttribute(element, "editable"));
 
-                XmlNodeList xmlFileNodes = element.GetElementsByTagName("File");
+                XmlNodeList xmlFileNodes = element.GetElementsByTagName(DataFile.FILE_ELEMENT_NAME);
                 foreach (XmlElement fileElement in xmlFileNodes)
                 {
                     DataFile df = new DataFile(fileElement, AfvFileInfo.DirectoryName);
